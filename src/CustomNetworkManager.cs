@@ -17,6 +17,7 @@ public partial class CustomNetworkManager : NetworkManager
     private uint _maxLocalPlayerCount = 8;
 
     public string userName = string.Empty;
+    public Color userColor = Color.white;
 
     private EventForwarder _eventForwarder;
 
@@ -96,10 +97,11 @@ public partial class CustomNetworkManager : NetworkManager
     /// <summary>
     /// Marks the session as matchmaker-based so StopHostButton takes the DestroyMatch path.
     /// </summary>
-    public void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
+    public override void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
     {
         _isHost = true;
         this.LANGame = false;
+        base.OnMatchCreate(success, extendedInfo, matchInfo);
     }
 
     public void StopHostButton()
@@ -197,6 +199,7 @@ public partial class CustomNetworkManager : NetworkManager
     public override void OnClientError(NetworkConnection conn, int errorCode)
     {
         base.OnClientError(conn, errorCode);
+        FindComponents();
         _eventForwarder.CreateErrorPanel("Error joining Server. Check to make sure your IP is valid!");
 
     }

@@ -11,6 +11,9 @@ public partial class DeathModel : NetworkBehaviour
     [SyncVar(hook = "LauchModel")]
     public float velocity;
 
+    [SyncVar(hook = "OnColorChange")]
+    public Color colorMotif;
+
     public GameObject sparksParticle;
     public GameObject explosionParticle;
     MeshFilter meshf;

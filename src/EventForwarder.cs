@@ -16,6 +16,7 @@ public partial class EventForwarder : MonoBehaviour
     public GameObject lockoutPanel;
 
     CustomNetworkManager cnm;
+    Color _playerColor = Color.white;
 
     void Awake()
     {
@@ -43,10 +44,8 @@ public partial class EventForwarder : MonoBehaviour
             //lockout input
             ShowLockout();
 
-            cnm.JoinGameButton();
-            // The address is set after StartClient is called, so the connection uses whatever
-            // networkAddress held before.
             cnm.SetIP(ipAddressInputField.text);
+            cnm.JoinGameButton();
             #endregion
         }
         else

@@ -11,6 +11,9 @@ using System.Linq;
 public class GameManager : NetworkBehaviour {
     public static GameManager instance;
 
+    public delegate void OnPlayerKilledCallback(string playerName, Color playerColor, string sourceName, Color sourceColor);
+    public OnPlayerKilledCallback onPlayerKilledCallback;
+
     private UIController _ui;
     private MusicController music;
 

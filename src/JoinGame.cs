@@ -106,6 +106,13 @@ public partial class JoinGame : MonoBehaviour
         _roomList.Clear();
     }
 
+    public void JoinRoom(MatchInfoSnapshot _match)
+    {
+        Debug.Log("Joining " + _match.name);
+        _networkManager.matchMaker.JoinMatch(_match.networkId, "", "", "", 0, 0, _networkManager.OnMatchJoined);
+        StartCoroutine(WaitForJoin());
+    }
+
     /// <summary>
     /// Gives the join 10 seconds. If matchInfo is still null afterwards, the join is treated as
     /// failed and the list is loaded again.

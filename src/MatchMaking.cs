@@ -31,4 +31,13 @@ public class MatchMaking : MonoBehaviour
         _roomName = _name;
     }
 
+    public void CreateRoom()
+    {
+        if (_roomName != "" && _roomName != null)
+        {
+            Debug.Log("Creating Room: " + _roomName + " with room for " + _roomSize + " players.");
+            _networkManager.matchMaker.CreateMatch(_roomName, _roomSize, true, "", "", "", 0, 0, _networkManager.OnMatchCreate);
+        }
+    }
+
 }

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EndgameColor : MonoBehaviour
+{
+    public void SetColor(Color c)
+    {
+        GetComponent<Renderer>().material.color = c;
+    }
+}
