@@ -38,12 +38,11 @@ public class ArenaTests
            "click EventForwarder.StartHostButton", "wait 0.5");
     }
 
-    // Alice joins in front of Bob's ship, moving, and Bob fires until she dies.
-    static string KillAlice()
+    // Another machine's Alice joins and shoots Bob's ship, its net id 2, until it dies.
+    static string AliceKillsBob()
     {
-        return Do("connect Alice 0,0,1", "cmd Alice TransformationSync.CmdSendPositionToServer 0,0,50",
-                  "cmd Alice TransformationSync.CmdSendSpeedToServer 0.5", "wait 1",
-                  "press Fire1", "press Fire1", "press Fire1", "press Fire1");
+        return Do("connect Alice 0,0,1", "wait 1", "cmd Alice Ship.CmdPlayerShot 2 25", "cmd Alice Ship.CmdPlayerShot 2 25",
+                  "cmd Alice Ship.CmdPlayerShot 2 25", "cmd Alice Ship.CmdPlayerShot 2 25");
     }
 
     [Fact]
@@ -86,8 +85,8 @@ public class ArenaTests
 
         Text reason = Find<EventForwarder>("UI").errorPanel.transform.Find("ErrorReason").GetComponent<Text>();
         string log = Do("type IPInput 127.0.0.1", "click EventForwarder.JoinGameButton");
-        Assert.Equal("127.0.0.1", Manager.networkAddress);
-        Assert.Equal(55454, Manager.networkPort);
+        Assert.Equal("127.0.0.1", Manager.client.serverIp);
+        Assert.Equal(55454, Manager.client.serverPort);
         log += Do("wait 0.05");
         Assert.StartsWith("Error joining Server", reason.text);
         Assert.DoesNotContain("Error:", log);
@@ -233,19 +232,19 @@ public class ArenaTests
     public void TheScoreboardSortsByKillsMinusDeaths()
     {
         Host();
-        KillAlice();
+        AliceKillsBob();
         string screen = Do("wait 1.1", "show");
         int bob = screen.IndexOf("Name: Bob"), alice = screen.IndexOf("Name: Alice");
-        Assert.True(bob >= 0 && bob < alice, screen);
-        Assert.Contains("Position: 1\n      Name: Bob\n      Kills: 1\n      Deaths: 0\n      Score: 1", screen);
-        Assert.Contains("Position: 2\n      Name: Alice\n      Kills: 0\n      Deaths: 1\n      Score: -1", screen);
+        Assert.True(alice >= 0 && alice < bob, screen);
+        Assert.Contains("Position: 1\n      Name: Alice\n      Kills: 1\n      Deaths: 0\n      Score: 1", screen);
+        Assert.Contains("Position: 2\n      Name: Bob\n      Kills: 0\n      Deaths: 1\n      Score: -1", screen);
     }
 
     [Fact]
     public void TheKillFeedShowsKillerAndVictimForThreeSeconds()
     {
         Host();
-        Assert.Contains("<color=#FF0000FF>Bob</color> <b>☠</b> <color=#0000FFFF>Alice</color>", KillAlice() + Do("show"));
+        Assert.Contains("<color=#0000FFFF>Alice</color> <b>☠</b> <color=#FF0000FF>Bob</color>", AliceKillsBob() + Do("show"));
         Assert.DoesNotContain("☠", Do("wait 3.1", "show"));
     }
 

@@ -89,6 +89,7 @@ namespace UnityEngine
             Input.EndFrame();
             Input.axes.Clear();
             Networking.NetworkServer.active = Networking.NetworkClient.active = false;
+            Networking.NetworkServer._nextId = 1;
             Networking.Match.NetworkMatch.rooms.Clear();
         }
 

@@ -54,7 +54,7 @@ namespace UnityEngine.Networking
     public static class NetworkServer
     {
         public static bool active;
-        static uint _nextId = 1;
+        internal static uint _nextId = 1;
         static List<NetworkBehaviour> _spawned = new List<NetworkBehaviour>();
 
         public static void Spawn(GameObject obj) { Spawn(obj, false); }
@@ -102,6 +102,8 @@ namespace UnityEngine.Networking
     public class NetworkClient
     {
         public static bool active;
+        public string serverIp;
+        public int serverPort;
 
         public int GetRTT() { return 0; }
     }
@@ -168,7 +170,7 @@ namespace UnityEngine.Networking
         public NetworkClient StartClient()
         {
             NetworkClient.active = true;
-            client = new NetworkClient();
+            client = new NetworkClient { serverIp = networkAddress, serverPort = networkPort };
             var conn = new NetworkConnection();
             Engine.Later(() =>
             {
