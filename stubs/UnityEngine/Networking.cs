@@ -110,7 +110,6 @@ namespace UnityEngine.Networking
 
     public class NetworkConnection : IDisposable
     {
-        public int connectionId;
         internal bool _closed, _local;
         public GameObject playerObject { get; internal set; }
 
@@ -157,7 +156,7 @@ namespace UnityEngine.Networking
         /// A client connects to this host: the local one, or another machine's.
         public NetworkConnection AcceptConnection(bool local)
         {
-            var conn = new NetworkConnection { connectionId = _connections.Count, _local = local };
+            var conn = new NetworkConnection { _local = local };
             OnServerConnect(conn);
             if (conn._closed) return conn;
             _connections.Add(conn);

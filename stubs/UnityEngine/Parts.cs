@@ -50,11 +50,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1f;
 
-        public void AddForce(Vector3 force) { velocity = velocity + force * (Engine.step / mass); }
+        public void AddForce(Vector3 force) { velocity = velocity + force * Engine.step; }
         public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z)); }
-        public void AddTorque(Vector3 torque) { angularVelocity = angularVelocity + torque * (Engine.step / mass); }
+        public void AddTorque(Vector3 torque) { angularVelocity = angularVelocity + torque * Engine.step; }
 
         internal void Move(float dt)
         {
@@ -75,7 +74,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
     }
 
     public static class Physics
@@ -92,7 +90,7 @@ namespace UnityEngine
                 if (toCenter.magnitude <= s.radius || along < 0 || offSq > r2) continue;
                 float distance = along - (float)Math.Sqrt(r2 - offSq);
                 if (distance <= maxDistance && distance < hitInfo.distance)
-                    hitInfo = new RaycastHit { collider = s, distance = distance, point = origin + d * distance };
+                    hitInfo = new RaycastHit { collider = s, distance = distance };
             }
             return hitInfo.collider != null;
         }
