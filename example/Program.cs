@@ -42,9 +42,11 @@ public static class Arena
             switch (words.Length > 0 ? words[0] : "")
             {
                 case "click":
+                    string[] member = arg.Split('.');
+                    Type type = FindType(member[0]);
                     Component target = Engine.Objects.Where(o => o.activeInHierarchy)
-                        .Select(o => o.GetComponent(FindType(arg.Split('.')[0]))).FirstOrDefault(c => c != null && (!(c is Behaviour b) || b.enabled));
-                    Call(target, arg.Split('.')[1], rest == "" ? new string[0] : new[] { rest });
+                        .Select(o => o.GetComponent(type)).FirstOrDefault(c => c != null && (!(c is Behaviour b) || b.enabled));
+                    Call(target, member[1], rest == "" ? new string[0] : new[] { rest });
                     break;
                 case "type":
                     GameObject field = GameObject.Find(arg);
@@ -74,8 +76,8 @@ public static class Arena
                     Call(identity, "CmdTransmitColor", new[] { rest });
                     break;
                 case "cmd":
-                    string[] call = rest.Split(' ', 2);
-                    Call(_remotes[arg].playerObject.GetComponent(FindType(call[0].Split('.')[0])), call[0].Split('.')[1], call.Length > 1 ? call[1].Split(' ') : new string[0]);
+                    string[] call = rest.Split(' ', 2), sent = call[0].Split('.');
+                    Call(_remotes[arg].playerObject.GetComponent(FindType(sent[0])), sent[1], call.Length > 1 ? call[1].Split(' ') : new string[0]);
                     break;
                 case "room":
                     NetworkMatch.Host(arg, uint.Parse(rest));

@@ -317,9 +317,7 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
-            foreach (Component c in _components)
-                if (c is T t && !c._destroyed) return t;
-            return default(T);
+            return (T)(object)GetComponent(typeof(T));
         }
 
         public Component GetComponent(Type type)
