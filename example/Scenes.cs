@@ -72,10 +72,10 @@ public static class Scenes
         audio.playerShip = _ship.GetComponent<Ship>();
         audio.SoundEffects = new[] { Clip("Shot"), Clip("Damage"), Clip("HitConfirm") };
         audio.audioObject = audioObject;
-        ShowLatency latency = _ship.AddComponent<ShowLatency>();
+        _ship.AddComponent<ShowLatency>();
         NetworkEvents events = _ship.AddComponent<NetworkEvents>();
         events.disableGameObjectOnJoin = new[] { camera };
-        events.disableBehaviourOnJoin = new Behaviour[] { latency };
+        events.disableBehaviourOnJoin = new Behaviour[0];
         _ship.AddComponent<NetworkTransform>().enabled = false;
         _ship.AddComponent<NetworkTransformChild>().enabled = false;
 

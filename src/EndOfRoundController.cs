@@ -11,11 +11,19 @@ public class EndOfRoundController : MonoBehaviour
 
     public void DrawPlacePanels()
     {
-        // First place is always filled; only second and third may be absent.
-        Ship p = GameManager.GetPlayer(GameManager.instance.place1_id.ToString());
-        FillPanelInformation(p, 0);
+        // uint.MaxValue marks an empty place, for rounds with fewer than three players, or none
+        // left at the end.
+        Ship p;
+        if (GameManager.instance.place1_id != uint.MaxValue)
+        {
+            p = GameManager.GetPlayer(GameManager.instance.place1_id.ToString());
+            FillPanelInformation(p, 0);
+        }
+        else
+        {
+            BlankPanel(0);
+        }
 
-        // uint.MaxValue marks an empty place, for rounds with fewer than three players.
         if (GameManager.instance.place2_id != uint.MaxValue)
         {
             p = GameManager.GetPlayer(GameManager.instance.place2_id.ToString());

@@ -209,8 +209,7 @@ public class GameManager : NetworkBehaviour {
     }
 
     /// <summary>
-    /// The places not set here keep the Invalid id from the last reset. An empty array would fail
-    /// at index 0.
+    /// The places not set here keep the Invalid id from the last reset.
     /// </summary>
     void GetTopThreePlayers(Ship[] finalPlayerArray)
     {
@@ -227,7 +226,7 @@ public class GameManager : NetworkBehaviour {
                 place1_id = finalPlayerArray[0].netId.Value;
                 place2_id = finalPlayerArray[1].netId.Value;
             }
-            else //Just one player in a match, which is pointless
+            else if (finalPlayerArray.Length == 1) //Just one player in a match, which is pointless
             {
                 place1_id = finalPlayerArray[0].netId.Value;
             }
@@ -275,9 +274,9 @@ public class GameManager : NetworkBehaviour {
         if (isServer)
         {
             Ship[] allPlayers = GetAllPlayers();
+            if (allPlayers.Length == 0) return;
 
-            // Uses the first ship's spawn point count for all ships, so this needs at least one
-            // registered player.
+            // Uses the first ship's spawn point count for all ships.
             int numberOfSpawnPoints = allPlayers[0].GetComponent<Health>().spawnPoints.Length;
             int spawnPointIndex = 0;
             foreach (Ship player in allPlayers)

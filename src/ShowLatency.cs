@@ -28,7 +28,10 @@ public class ShowLatency : NetworkBehaviour
     void OnGUI()
     {
 
-        GUI.Label(new Rect(0, 0, 100, 100), "Latency: " + _latency);
+        if (isLocalPlayer)
+        {
+            GUI.Label(new Rect(0, 0, 100, 100), "Latency: " + _latency);
+        }
 
     }
 }

@@ -185,8 +185,11 @@ public class TransformationSync : NetworkBehaviour
         }
 
         _syncPosition = latestPosition;
-        // Every received position is queued for HistoricLerp.
-        _syncPositionList.Add(_syncPosition);
+        // Received positions are queued only when HistoricLerp follows them.
+        if (_useHistoricLerp)
+        {
+            _syncPositionList.Add(_syncPosition);
+        }
     }
 
     void LerpRotations()

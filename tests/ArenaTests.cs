@@ -199,6 +199,13 @@ public class ArenaTests
         Assert.Contains("Time: 5:00", screen);
         Assert.DoesNotContain("Next match", screen);
         Assert.False(Find<Ship>("Alice").lockControls);
+
+        // Every player leaves mid-match: the match still ends and resets, with no error.
+        Do("press Submit", "wait 4");
+        foreach (Ship ship in GameManager.GetAllPlayers()) UnityEngine.Object.Destroy(ship.gameObject);
+        string log = Do("wait 330", "show");
+        Assert.DoesNotContain("Exception", log);
+        Assert.Contains("Time: 5:00", log);
     }
 
     [Fact]
