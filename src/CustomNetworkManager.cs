@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 
 
-public partial class CustomNetworkManager : NetworkManager
+public class CustomNetworkManager : NetworkManager
 {
     private uint _playerCount = 0;
     public bool LANGame = false;

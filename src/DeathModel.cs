@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using UnityEngine.Networking;
-public partial class DeathModel : NetworkBehaviour
+public class DeathModel : NetworkBehaviour
 {
     /// <summary>
     /// The hook runs on clients when velocity syncs, so the launch force is applied where the value

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 
 
-public partial class EventForwarder : MonoBehaviour
+public class EventForwarder : MonoBehaviour
 {
 
 
@@ -40,13 +40,11 @@ public partial class EventForwarder : MonoBehaviour
         if (Regex.IsMatch(ipAddressInputField.text, @"^[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}$") || ipAddressInputField.text.ToUpper() == "LOCALHOST")
         {
 
-            #region core logic
             //lockout input
             ShowLockout();
 
             cnm.SetIP(ipAddressInputField.text);
             cnm.JoinGameButton();
-            #endregion
         }
         else
         {

@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
 using UnityEngine.UI;
 
-public partial class JoinGame : MonoBehaviour
+public class JoinGame : MonoBehaviour
 {
     private NetworkManager _networkManager;
 
