@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Networking;
 
 public class EndOfRoundController : MonoBehaviour
 {
@@ -11,10 +12,10 @@ public class EndOfRoundController : MonoBehaviour
 
     public void DrawPlacePanels()
     {
-        // uint.MaxValue marks an empty place, for rounds with fewer than three players, or none
-        // left at the end.
+        // The Invalid net id marks an empty place, for rounds with fewer than three players, or
+        // none left at the end.
         Ship p;
-        if (GameManager.instance.place1_id != uint.MaxValue)
+        if (GameManager.instance.place1_id != NetworkInstanceId.Invalid.Value)
         {
             p = GameManager.GetPlayer(GameManager.instance.place1_id.ToString());
             FillPanelInformation(p, 0);
@@ -24,7 +25,7 @@ public class EndOfRoundController : MonoBehaviour
             BlankPanel(0);
         }
 
-        if (GameManager.instance.place2_id != uint.MaxValue)
+        if (GameManager.instance.place2_id != NetworkInstanceId.Invalid.Value)
         {
             p = GameManager.GetPlayer(GameManager.instance.place2_id.ToString());
             FillPanelInformation(p, 1);
@@ -35,7 +36,7 @@ public class EndOfRoundController : MonoBehaviour
         }
 
 
-        if (GameManager.instance.place3_id != uint.MaxValue)
+        if (GameManager.instance.place3_id != NetworkInstanceId.Invalid.Value)
         {
             p = GameManager.GetPlayer(GameManager.instance.place3_id.ToString());
             FillPanelInformation(p, 2);
