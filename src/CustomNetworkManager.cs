@@ -107,8 +107,6 @@ public class CustomNetworkManager : NetworkManager
     public void StopHostButton()
     {
 
-        // matchInfo is read up front because it is only needed on the non-LAN path.
-        var matchInfo = NetworkManager.singleton.matchInfo;
         if (LANGame)
         {
             // For LAN, both host and client halves are stopped, plus the matchmaker if one was
@@ -123,7 +121,7 @@ public class CustomNetworkManager : NetworkManager
 
 
             // The online match is removed from the matchmaker before the host stops.
-            NetworkManager.singleton.matchMaker.DestroyMatch(matchInfo.networkId, 0, OnMatchDestroyed);
+            NetworkManager.singleton.matchMaker.DestroyMatch(NetworkManager.singleton.matchInfo.networkId, 0, OnMatchDestroyed);
             NetworkManager.singleton.StopHost();
             NetworkManager.singleton.StopMatchMaker();
         }

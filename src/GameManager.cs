@@ -318,17 +318,16 @@ public class GameManager : NetworkBehaviour {
 
     public static void RegisterPlayer(string _netID, Ship _playerShip)
     {
-        string _playerID = _netID;
-        if (players.ContainsKey(_playerID))
+        if (players.ContainsKey(_netID))
         {
             //Replaces players so there isn't a bunch of them
-            players[_playerID] = _playerShip;
+            players[_netID] = _playerShip;
         }
         else
         {
-            players.Add(_playerID, _playerShip);
+            players.Add(_netID, _playerShip);
         }
-        Debug.Log("Registered Player: " + _playerID + " at NetID: " + _netID);
+        Debug.Log("Registered Player: " + _netID + " at NetID: " + _netID);
     }
 
     public static void UnregisterPlayer(string _playerID)

@@ -36,7 +36,7 @@ public class Scoreboard : MonoBehaviour
 
             foreach (Ship player in players)
             {
-                GameObject p = Instantiate(playerScoreObject) as GameObject;
+                GameObject p = Instantiate(playerScoreObject);
                 p.transform.SetParent(playerListTransform);
                 p.transform.localScale = Vector3.one;
                 scoreItems.Add(p);
